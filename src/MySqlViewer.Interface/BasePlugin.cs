@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using FishWebLib;
 
 namespace MySqlViewer.Interface
@@ -40,7 +41,7 @@ namespace MySqlViewer.Interface
         /// <returns></returns>
         protected string GetDbConnectionString(ConnectionInfo info, string dbName)
         {
-            return string.Format("server={0};user id={1};password={2};database={3}", info.ServerIP, info.UserName, info.Password, dbName);
+            return new DbConnectionStringBuilder { { "server", info.ServerIP }, { "user id", info.UserName }, { "password", info.Password }, { "database", dbName } }.ConnectionString;
         }
 
         #region "主程序调用的方法"

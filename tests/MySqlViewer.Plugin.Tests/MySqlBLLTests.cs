@@ -10,7 +10,7 @@ using Xunit;
 namespace MySqlViewer.Plugin.Tests
 {
     /// <summary>
-    /// 临时数据库 mvtest_a 放测试对象，mvtest_b 接收复制与删除；插件如主程序那样加载
+    /// 临时数据库 mvtest_a 放测试对象，mvtest;b（名中带分号）接收复制与删除；插件如主程序那样加载
     /// </summary>
     public sealed class ScratchDatabases : IDisposable
     {
@@ -18,7 +18,7 @@ namespace MySqlViewer.Plugin.Tests
 
         public ScratchDatabases()
         {
-            Run("DROP DATABASE IF EXISTS mvtest_a", "DROP DATABASE IF EXISTS mvtest_b", "CREATE DATABASE mvtest_a", "CREATE DATABASE mvtest_b",
+            Run("DROP DATABASE IF EXISTS mvtest_a", "DROP DATABASE IF EXISTS `mvtest;b`", "CREATE DATABASE mvtest_a", "CREATE DATABASE `mvtest;b`",
                 "CREATE TABLE mvtest_a.b_tbl (id INT PRIMARY KEY, name VARCHAR(20))", "CREATE TABLE mvtest_a.`a``tbl` (id INT)",
                 "CREATE VIEW mvtest_a.v_b AS SELECT 2 AS two", "CREATE VIEW mvtest_a.v_a AS SELECT 1 AS one",
                 "CREATE PROCEDURE mvtest_a.p_b() SELECT 2", "CREATE PROCEDURE mvtest_a.p_a() SELECT 1",
@@ -38,7 +38,7 @@ namespace MySqlViewer.Plugin.Tests
 
         public void Dispose()
         {
-            Run("DROP DATABASE mvtest_a", "DROP DATABASE mvtest_b");
+            Run("DROP DATABASE mvtest_a", "DROP DATABASE `mvtest;b`");
         }
     }
 
@@ -104,17 +104,17 @@ namespace MySqlViewer.Plugin.Tests
                 _plugin.GetItemCode(Info, "mvtest_a", "f_a", ItemType.Function),
                 _plugin.GetItemCode(Info, "mvtest_a", "v_a", ItemType.View) };
             for (int i = 0; i < 2; i++)
-                Assert.Equal("操作成功，共复制了 3 个对象。", _plugin.UpdateProcedures(Info, "mvtest_b", list));
+                Assert.Equal("操作成功，共复制了 3 个对象。", _plugin.UpdateProcedures(Info, "mvtest;b", list));
             foreach (ItemCode item in list)
-                Assert.Equal(new[] { item.Name }, _plugin.GetDbItemNames(Info, "mvtest_b", item.Type));
+                Assert.Equal(new[] { item.Name }, _plugin.GetDbItemNames(Info, "mvtest;b", item.Type));
         }
 
         [Fact]
         public void DeletesObject()
         {
-            ScratchDatabases.Run("CREATE TABLE mvtest_b.gone (id INT)");
-            _plugin.DeleteObject(Info, "mvtest_b", "gone", ItemType.Table);
-            Assert.Empty(_plugin.GetDbItemNames(Info, "mvtest_b", ItemType.Table));
+            ScratchDatabases.Run("CREATE TABLE `mvtest;b`.gone (id INT)");
+            _plugin.DeleteObject(Info, "mvtest;b", "gone", ItemType.Table);
+            Assert.Empty(_plugin.GetDbItemNames(Info, "mvtest;b", ItemType.Table));
         }
 
         [Fact]
