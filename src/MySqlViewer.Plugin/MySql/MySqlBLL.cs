@@ -58,10 +58,10 @@ namespace MySqlViewer.Plugin.MySql
         static readonly string STR_MySql = "MySql";
         static bool s_init = false;
 
-        static readonly char[] s_splitCharArray1 = new char[] { '\n' };
-        static readonly char[] s_splitCharArray2 = new char[] { '\r' };
-        static readonly string[] s_splitCharArray3 = new string[] { "\r\n" };
-        static readonly string[] s_splitCharArray4 = new string[] { "\n\r" };
+        static readonly char[] s_splitLf = new char[] { '\n' };
+        static readonly char[] s_splitCr = new char[] { '\r' };
+        static readonly string[] s_splitCrLf = new string[] { "\r\n" };
+        static readonly string[] s_splitLfCr = new string[] { "\n\r" };
 
 
         #endregion
@@ -120,12 +120,12 @@ namespace MySqlViewer.Plugin.MySql
         public override string[] SplitCodeToLineArray(string code)
         {
             if (NewLineMode == 1)
-                return code.Split(s_splitCharArray1, StringSplitOptions.None);
+                return code.Split(s_splitLf, StringSplitOptions.None);
             if (NewLineMode == 2)
-                return code.Split(s_splitCharArray2, StringSplitOptions.None);
+                return code.Split(s_splitCr, StringSplitOptions.None);
             if (NewLineMode == 3)
-                return code.Split(s_splitCharArray3, StringSplitOptions.None);
-            return code.Split(s_splitCharArray4, StringSplitOptions.None);
+                return code.Split(s_splitCrLf, StringSplitOptions.None);
+            return code.Split(s_splitLfCr, StringSplitOptions.None);
         }
 
         /// <summary>
