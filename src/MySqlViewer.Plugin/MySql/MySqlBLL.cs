@@ -278,19 +278,19 @@ namespace MySqlViewer.Plugin.MySql
             string cstr = GetDbConnectionString(info, dbName);
             using (FishDbContext db = new FishDbContext(STR_PluginId, cstr, false)) {
                 // 通过反射调用MySqlScript类
-                Type type1 = Type.GetType("MySql.Data.MySqlClient.MySqlScript, " + db.Connection.GetType().Assembly.ToString());
-                if (type1 == null) throw new Exception("Please update MySql.Data.dll.");
-                object instance = System.Activator.CreateInstance(type1);
-                type1.InvokeMember("Delimiter", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null,instance,new object[]{"$$"});
-                type1.InvokeMember("Connection", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, instance, new object[] { db.Connection });
+                Type scriptType = Type.GetType("MySql.Data.MySqlClient.MySqlScript, " + db.Connection.GetType().Assembly.ToString());
+                if (scriptType == null) throw new Exception("Please update MySql.Data.dll.");
+                object instance = Activator.CreateInstance(scriptType);
+                scriptType.InvokeMember("Delimiter", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null,instance,new object[]{"$$"});
+                scriptType.InvokeMember("Connection", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, instance, new object[] { db.Connection });
 
                 foreach (ItemCode item in list) {
-                    type1.InvokeMember("Query", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null , instance , new object[]{  
+                    scriptType.InvokeMember("Query", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null , instance , new object[]{  
                       string.Format("DROP {0} IF EXISTS `{1}`$$", item.Type.ToString(), QuoteName(item.Name))  }
                     );                    
-                    type1.InvokeMember("Execute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.InvokeMethod, null, instance, null);
-                    type1.InvokeMember("Query", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, instance, new object[] { item.SqlScript + "$$" });
-                    type1.InvokeMember("Execute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.InvokeMethod, null, instance, null);
+                    scriptType.InvokeMember("Execute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.InvokeMethod, null, instance, null);
+                    scriptType.InvokeMember("Query", BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty, null, instance, new object[] { item.SqlScript + "$$" });
+                    scriptType.InvokeMember("Execute", BindingFlags.Public | BindingFlags.Instance | BindingFlags.InvokeMethod, null, instance, null);
                 }
             }
             return string.Format("操作成功，共复制了 {0} 个对象。", list.Count);
