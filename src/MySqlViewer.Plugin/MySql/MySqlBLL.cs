@@ -275,8 +275,7 @@ namespace MySqlViewer.Plugin.MySql
         /// <returns></returns>
         public override string UpdateProcedures(ConnectionInfo info, string dbName, List<ItemCode> list)
         {
-            string cstr = GetDbConnectionString(info, dbName);
-            using (FishDbContext db = new FishDbContext(STR_PluginId, cstr, false)) {
+            using (FishDbContext db = new FishDbContext(STR_PluginId, GetDbConnectionString(info, dbName), false)) {
                 // 通过反射调用MySqlScript类
                 Type scriptType = Type.GetType("MySql.Data.MySqlClient.MySqlScript, " + db.Connection.GetType().Assembly.ToString());
                 if (scriptType == null) throw new Exception("Please update MySql.Data.dll.");
